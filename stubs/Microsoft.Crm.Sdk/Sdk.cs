@@ -136,48 +136,46 @@ namespace Microsoft.Crm.Sdk
         public string Name { get; protected set; }
     }
 
-    public class StringProperty : Property
+    /// <summary>
+    /// An attribute holding a value of type T.
+    /// </summary>
+    public abstract class Property<T> : Property
     {
-        public StringProperty(string name, string value)
+        protected Property(string name, T value)
         {
             Name = name;
             Value = value;
         }
 
-        public string Value { get; private set; }
+        public T Value { get; private set; }
     }
 
-    public class PicklistProperty : Property
+    public class StringProperty : Property<string>
     {
-        public PicklistProperty(string name, Picklist value)
+        public StringProperty(string name, string value) : base(name, value)
         {
-            Name = name;
-            Value = value;
         }
-
-        public Picklist Value { get; private set; }
     }
 
-    public class CrmBooleanProperty : Property
+    public class PicklistProperty : Property<Picklist>
     {
-        public CrmBooleanProperty(string name, CrmBoolean value)
+        public PicklistProperty(string name, Picklist value) : base(name, value)
         {
-            Name = name;
-            Value = value;
         }
-
-        public CrmBoolean Value { get; private set; }
     }
 
-    public class CrmDateTimeProperty : Property
+    public class CrmBooleanProperty : Property<CrmBoolean>
     {
-        public CrmDateTimeProperty(string name, CrmDateTime value)
+        public CrmBooleanProperty(string name, CrmBoolean value) : base(name, value)
         {
-            Name = name;
-            Value = value;
         }
+    }
 
-        public CrmDateTime Value { get; private set; }
+    public class CrmDateTimeProperty : Property<CrmDateTime>
+    {
+        public CrmDateTimeProperty(string name, CrmDateTime value) : base(name, value)
+        {
+        }
     }
 
     /// <summary>
