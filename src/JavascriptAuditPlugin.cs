@@ -108,10 +108,10 @@ namespace AlvoZa.Crm.JavascriptAudit
                     // entry, and the catch below swallows it so publishing still goes on.
                     var preFile = (byte[]) context.SharedVariables[Constants.PrePublishCustomization];
                     var postFile = (byte[]) context.SharedVariables[Constants.PostPublishCustomization];
-                    // PublishedOn is set before the compare because every audit record built in
-                    // CompareJavascript copies it.
-                    PublishedOn = (DateTime) context.SharedVariables[Constants.PublishedOn];
-                    CompareJavascript(service, preFile, postFile);
+                    // The publish time is handed to the compare, which copies it into every audit
+                    // record; CRM shares this instance between publishes running at once.
+                    var publishedOn = (DateTime) context.SharedVariables[Constants.PublishedOn];
+                    CompareJavascript(service, preFile, postFile, publishedOn);
                 }
                 catch (Exception)
                 {
@@ -135,11 +135,6 @@ namespace AlvoZa.Crm.JavascriptAudit
             return allowAllEntities || allowableEntities.Contains(entityName);
         }
 
-        /// <summary>
-        /// Time when The customization was published.
-        /// </summary>
-        protected DateTime PublishedOn { get; set; }
-
         #region :: Compare Apis ::
 
         /// <summary>
@@ -148,7 +143,8 @@ namespace AlvoZa.Crm.JavascriptAudit
         /// <param name="crmService"> crm service.</param>
         /// <param name="preCustomizationFile">pre customization file.</param>
         /// <param name="postCustomizationFile"> post customization file.</param>
-        private void CompareJavascript(ICrmService crmService, byte[] preCustomizationFile, byte[] postCustomizationFile)
+        /// <param name="publishedOn">time when the customization was published.</param>
+        private void CompareJavascript(ICrmService crmService, byte[] preCustomizationFile, byte[] postCustomizationFile, DateTime publishedOn)
         {
             // Log overwrites the file on every call, so only the last message survives.
             Log("About to compare");
@@ -196,7 +192,7 @@ namespace AlvoZa.Crm.JavascriptAudit
                                              IsActive = preJavascript.IsActive,
                                              JavascriptType = preJavascript.JavascriptType,
                                              PreJavascriptCode = preJavascript.JavascriptCode,
-                                             PublishedOn = PublishedOn
+                                             PublishedOn = publishedOn
                                          };
                     // Only add in list if there is a difference.
                     if (post != null)
@@ -246,7 +242,7 @@ namespace AlvoZa.Crm.JavascriptAudit
                         IsActive = post.IsActive,
                         JavascriptType = post.JavascriptType,
                         PostJavascriptCode = post.JavascriptCode,
-                        PublishedOn = PublishedOn
+                        PublishedOn = publishedOn
                     };
                     logList.Add(jsAuditLog);
                 }

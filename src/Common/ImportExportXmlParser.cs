@@ -120,23 +120,24 @@ namespace AlvoZa.Crm.JavascriptAudit.Common
         /// <param name="formEntityNode">form node</param>
         private void ParseFormEntityXml(XmlNode formEntityNode)
         {
-            // Only the first form under each entity node is read; further forms on the same entity
-            // are not parsed.
-            var formNode = formEntityNode.FirstChild;
-            // A form type outside the FormTypes names makes Enum.Parse throw, which fails the
-            // whole export parse.
-            var formType = GetFormType(formNode.Attributes["type"].Value);
-            //1. FORM LEVEL EVENTS
-            var formEventsNode = formNode.SelectSingleNode("events");
-            if (formEventsNode != null)
+            // Every form under the entity node is read: main, preview and mobile.
+            foreach (XmlNode formNode in formEntityNode.SelectNodes("form"))
             {
-                ProcessFormLevelEvents(formType, formEventsNode);
+                // A form type outside the FormTypes names makes Enum.Parse throw, which fails the
+                // whole export parse.
+                var formType = GetFormType(formNode.Attributes["type"].Value);
+                //1. FORM LEVEL EVENTS
+                var formEventsNode = formNode.SelectSingleNode("events");
+                if (formEventsNode != null)
+                {
+                    ProcessFormLevelEvents(formType, formEventsNode);
+                }
+                // FIELD LEVEL EVENTS
+                var tabsNode = formNode.SelectSingleNode("tabs");
+                // A form without a tabs node gives null here and the loop below throws, which fails
+                // the whole parse.
+                ProcessTabsLevelEvents(formType, tabsNode);
             }
-            // FIELD LEVEL EVENTS
-            var tabsNode = formNode.SelectSingleNode("tabs");
-            // A form without a tabs node gives null here and the loop below throws, which fails
-            // the whole parse.
-            ProcessTabsLevelEvents(formType, tabsNode);
         }
 
         /// <summary>
@@ -158,8 +159,10 @@ namespace AlvoZa.Crm.JavascriptAudit.Common
                             var labelNode = cellNode.SelectSingleNode("labels/label");
                             var controlNode = cellNode.SelectSingleNode("control");
                             var eventsNodes = cellNode.SelectNodes("events/event");
-                            // A cell without a label node or a description attribute throws and
-                            // ends parsing of that whole tab.
+                            // A cell without a label node, a description attribute or a control
+                            // is skipped like an unnamed one.
+                            if (labelNode == null || labelNode.Attributes["description"] == null || controlNode == null)
+                                continue;
                             var fieldName = labelNode.Attributes["description"].Value;
                             if (!string.IsNullOrEmpty(fieldName))
                             {

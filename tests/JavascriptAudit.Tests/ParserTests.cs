@@ -10,7 +10,7 @@ namespace AlvoZa.Crm.JavascriptAudit.Tests
     public class ParserTests
     {
         [Fact]
-        public void ImportExportXmlSkipsATabWithAnUnlabelledCellAndKeepsFormEventsApart()
+        public void ImportExportXmlSkipsAnUnlabelledCellAndKeepsFormEventsApart()
         {
             var unlabelled = Customization.Tab("<cell><control id=\"x\" /><events>" + Customization.Event("onchange", "x()") + "</events></cell>");
             var parser = new ImportExportXmlParser(Customization.Xml(
