@@ -292,26 +292,22 @@ namespace AlvoZa.Crm.JavascriptAudit
                     // The record id is needed to attach both notes, so the notes can only be
                     // created after this.
                     var id = crmService.Create(de);
-                    // add old
-                    var preNote = new annotation
+                    var currentNote = new annotation
                                       {
                                           subject = "Current Javascript",
                                           notetext = log.PostJavascriptCode,
                                           objectid = new Lookup(Constants.JavascriptAuditEntity, id),
                                           objecttypecode = new EntityNameReference(Constants.JavascriptAuditEntity),
                                       };
-                    var postNote = new annotation
+                    var previousNote = new annotation
                                        {
                                            subject = "Previous Javascript",
                                            notetext = log.PreJavascriptCode,
                                            objectid = new Lookup(Constants.JavascriptAuditEntity, id),
                                            objecttypecode = new EntityNameReference(Constants.JavascriptAuditEntity),
                                        };
-                    // The note subjects follow the code they hold: "Current Javascript" carries
-                    // the post code and "Previous Javascript" the pre code, whatever the variable
-                    // names say.
-                    crmService.Create(preNote);
-                    crmService.Create(postNote);
+                    crmService.Create(currentNote);
+                    crmService.Create(previousNote);
                 }
                 catch (Exception)
                 {
