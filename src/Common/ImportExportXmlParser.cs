@@ -158,7 +158,7 @@ namespace AlvoZa.Crm.JavascriptAudit.Common
                             // Parse only, if cell name is not null
                             var labelNode = cellNode.SelectSingleNode("labels/label");
                             var controlNode = cellNode.SelectSingleNode("control");
-                            var eventsNodes = cellNode.SelectNodes("events/event");
+                            var eventNodes = cellNode.SelectNodes("events/event");
                             // A cell without a label node, a description attribute or a control
                             // is skipped like an unnamed one.
                             if (labelNode == null || labelNode.Attributes["description"] == null || controlNode == null)
@@ -169,7 +169,7 @@ namespace AlvoZa.Crm.JavascriptAudit.Common
                                 // The control id serves as the field logical name and is part of
                                 // the match key in Equals.
                                 var fieldLogicalName = controlNode.Attributes["id"].Value;
-                                foreach (XmlNode eventsNode in eventsNodes)
+                                foreach (XmlNode eventNode in eventNodes)
                                 {
                                     // Processing nodes here...
                                     var js = new JavascriptEvent
@@ -177,9 +177,9 @@ namespace AlvoZa.Crm.JavascriptAudit.Common
                                                      EntityName = EntityName,
                                                      FormType = formType,
                                                      JavascriptType = JavascriptTypes.Field,
-                                                     EventName = eventsNode.Attributes["name"].Value,
-                                                     IsActive = eventsNode.Attributes["active"].Value.Equals("true"),
-                                                     JavascriptCode = eventsNode.SelectSingleNode("script").InnerText,
+                                                     EventName = eventNode.Attributes["name"].Value,
+                                                     IsActive = eventNode.Attributes["active"].Value.Equals("true"),
+                                                     JavascriptCode = eventNode.SelectSingleNode("script").InnerText,
                                                      FieldName = fieldName,
                                                      FieldLogicalName = fieldLogicalName
                                                  };

@@ -55,15 +55,15 @@ namespace AlvoZa.Crm.JavascriptAudit.Common
             if (compared == null)
                 return false;
             // EntityName and EventName must be non-null on the object compared, or this throws.
-            var sEquals = compared.EntityName.Equals(EntityName) && compared.FormType.Equals(FormType) &&
+            var sameKey = compared.EntityName.Equals(EntityName) && compared.FormType.Equals(FormType) &&
                    compared.JavascriptType.Equals(JavascriptType) && compared.EventName.Equals(EventName);
             // Form-level events have no field name, so two nulls match and one null never matches
             // a set field.
             if (compared.FieldLogicalName == null && FieldLogicalName == null)
-                return sEquals;
+                return sameKey;
             if (compared.FieldLogicalName == null || FieldLogicalName == null)
                 return false;
-            return sEquals && compared.FieldLogicalName.Equals(FieldLogicalName);
+            return sameKey && compared.FieldLogicalName.Equals(FieldLogicalName);
         }
     }
 }
