@@ -126,7 +126,7 @@ namespace AlvoZa.Crm.JavascriptAudit.Common
                 // A form type outside the FormTypes names makes Enum.Parse throw, which fails the
                 // whole export parse.
                 var formType = GetFormType(formNode.Attributes["type"].Value);
-                //1. FORM LEVEL EVENTS
+                // FORM LEVEL EVENTS
                 var formEventsNode = formNode.SelectSingleNode("events");
                 if (formEventsNode != null)
                 {

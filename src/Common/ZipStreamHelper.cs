@@ -21,7 +21,7 @@ namespace AlvoZa.Crm.JavascriptAudit.Common
 
         #region :: Public Methods ::
 
-        #region .:Non Static:.
+        #region .:Static:.
 
         #region .:Unzip:.
 
@@ -76,7 +76,7 @@ namespace AlvoZa.Crm.JavascriptAudit.Common
 
         #endregion .:Unzip:.
 
-        #endregion .:Non Static:.
+        #endregion .:Static:.
 
         #endregion :: Public Methods ::
     }
