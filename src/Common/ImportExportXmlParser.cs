@@ -161,10 +161,8 @@ namespace AlvoZa.Crm.JavascriptAudit.Common
                             var eventNodes = cellNode.SelectNodes("events/event");
                             // A cell without a label node, a description attribute or a control
                             // is skipped like an unnamed one.
-                            if (labelNode == null || labelNode.Attributes["description"] == null || controlNode == null)
-                                continue;
-                            var fieldName = labelNode.Attributes["description"].Value;
-                            if (!string.IsNullOrEmpty(fieldName))
+                            var fieldName = labelNode?.Attributes["description"]?.Value;
+                            if (!string.IsNullOrEmpty(fieldName) && controlNode != null)
                             {
                                 // The control id serves as the field logical name and is part of
                                 // the match key in Equals.
